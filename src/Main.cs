@@ -121,11 +121,7 @@ namespace Fachlagerrist
                     _hasWorkClothing = false;
                     Notification.Show("~w~Work clothes removed.");
                 };
-                _ui.ChangingRoom.OnClockInClicked  += () =>
-                {
-                    _job.StartShift(8);
-                    ShowTrailerBlips();
-                };
+                _ui.ChangingRoom.OnClockInClicked  += () => _job.StartShift(8);
                 _ui.ChangingRoom.OnClockOutClicked += OnClockOutFromMenu;
                 _nextAutosave = Game.GameTime + 300000;
 
@@ -174,6 +170,7 @@ namespace Fachlagerrist
                     _forklift.SpawnForklift();
                     _events.StartEventCycle();
                     SpawnTrailers();
+                    ShowTrailerBlips();
                     // Clocking in without changing still puts work clothes on. This means
                     // RestoreClothing at shift end always has a saved set to put back.
                     if (!_hasWorkClothing) { ApplyWorkClothing(); _hasWorkClothing = true; }
@@ -715,11 +712,16 @@ namespace Fachlagerrist
             int dropIdx = _props.GetDropZoneIndex(forkLiftPos);
             if (dropIdx >= 0)
             {
-                var id  = _forklift.AttachedPallet.PalletId;
+                var pallet = _forklift.AttachedPallet;
+                var id     = pallet.PalletId;
                 _forklift.DetachPallet();
-                // The pallet id is read before DetachPallet, because AttachedPallet is no longer
+                // The pallet is read before DetachPallet, because AttachedPallet is no longer
                 // usable after the detach.
                 bool delAllDel = _props.DeliverBox(id, dropIdx);
+                // The stored pallet takes a free rack slot of its category; with none free it
+                // stays unassigned.
+                var slot = _warehouse.FindFreeSlot(pallet.Category);
+                if (slot != null) _warehouse.AssignPallet(id, slot.SlotId);
                 _pickupCooldownUntil = Game.GameTime + 2000;
                 int remaining = totalBoxes - _props.DeliveredBoxes;
                 if (delAllDel) { HandleAllDelivered(); return; }

@@ -39,7 +39,9 @@ namespace Fachlagerrist.Managers
 
         public void Tick()
         {
-            if (!_job.IsShiftActive) return;
+            // Without a shift the window keeps moving, so a clock-in handled earlier in the same
+            // tick does not roll at once and the first roll comes 10 minutes into the shift.
+            if (!_job.IsShiftActive) { StartEventCycle(); return; }
 
             // Checks run once per 10-minute window, and the chance is rolled only when the window
             // has passed.
@@ -110,6 +112,7 @@ namespace Fachlagerrist.Managers
             ActiveEvents.Add(ev);
             Notification.Show("~y~[EXPRESS] ~w~Rush order! Immediate picking required.");
             _job.AddRandomEventTask(ev);
+            _job.GeneratePickList(true);
         }
 
         private void TriggerForkliftBreakdown()
