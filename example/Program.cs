@@ -34,7 +34,7 @@ namespace Fachlagerrist.Example
                 }
                 catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException)
                 {
-                    Console.WriteLine("bad or missing number: " + line.Trim());
+                    Console.WriteLine("bad or missing argument: " + line.Trim());
                 }
                 PrintNotifications();
             }

@@ -121,7 +121,10 @@ namespace Fachlagerrist
                     _hasWorkClothing = false;
                     Notification.Show("~w~Work clothes removed.");
                 };
-                _ui.ChangingRoom.OnClockInClicked  += () => _job.StartShift(8);
+                _ui.ChangingRoom.OnClockInClicked  += () =>
+                {
+                    _job.StartShift(8);
+                };
                 _ui.ChangingRoom.OnClockOutClicked += OnClockOutFromMenu;
                 _nextAutosave = Game.GameTime + 300000;
 
