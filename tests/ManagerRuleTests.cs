@@ -21,6 +21,7 @@ namespace Fachlagerrist.Tests
         public void RandomEvents_RollEveryTenMinutesBreakdownAndExpressWithDeadline()
         {
             var m = new Managers();
+            // A roll that would hit: none comes at clock-in, only 10 minutes into the shift.
             SetRandom(m.Events, 0.1, 0.55);
             m.Events.Tick();
             m.Job.StartShift(8);
