@@ -78,8 +78,7 @@ namespace GTA.Native
                 case Hash.GET_PED_TEXTURE_VARIATION:
                     return PedOf(args[0]).Component((int)args[1].Value).Texture;
                 case Hash.GET_BLIP_FROM_ENTITY:
-                    var entity = World.Entities.FirstOrDefault(e => e.Handle == (int)args[0].Value);
-                    var blip   = entity?.AttachedBlip;
+                    var blip = EntityOf(args[0]).AttachedBlip;
                     return blip != null && blip.Exists() ? blip.Handle : 0;
                 case Hash.REMOVE_BLIP:
                     World.Blips.FirstOrDefault(b => b.Handle == (int)args[0].Value)?.Delete();
@@ -102,7 +101,9 @@ namespace GTA.Native
             }
         }
 
-        private static Ped PedOf(InputArgument handle)
-            => (Ped)World.Entities.First(e => e.Handle == (int)handle.Value);
+        private static Entity EntityOf(InputArgument handle)
+            => World.Entities.First(e => e.Handle == (int)handle.Value);
+
+        private static Ped PedOf(InputArgument handle) => (Ped)EntityOf(handle);
     }
 }
