@@ -624,8 +624,11 @@ namespace Fachlagerrist
                 if (_forklift.RegisterCarriedPallet(liftProp, liftPallet))
                 {
                     _props.MarkPickedUp(liftPallet.PalletId);
-                    var dz = _props.GetNearestDropZone(playerPos);
-                    SetNavBlip(dz, BlipColor.Green, BlipSprite.Standard);
+                    // A damaged pallet keeps its route to the Disposal Zone.
+                    if (liftPallet.IsDamaged)
+                        SetNavBlip(WarehouseConfig.DisposalZonePosition, (BlipColor)51);
+                    else
+                        SetNavBlip(_props.GetNearestDropZone(playerPos), BlipColor.Green, BlipSprite.Standard);
                     if (_guidanceStep == GuidanceStep.PickUpBox)
                         _guidanceStep = GuidanceStep.DeliverBox;
                 }
@@ -680,8 +683,7 @@ namespace Fachlagerrist
             if (_forklift.ForkLift == null || !_forklift.ForkLift.Exists()) return;
             var forkLiftPos = _forklift.ForkLift.Position;
             // The total is read before the drop, but the remaining count uses DeliveredBoxes read
-            // after DeliverBox. Discarded and rejected boxes are not taken off this remaining
-            // count.
+            // after DeliverBox. Discarded and rejected boxes are taken off it, as in AllDelivered.
             int totalBoxes  = _props.TotalBoxes;
 
             // Damaged pallet → drive to disposal zone
@@ -726,7 +728,7 @@ namespace Fachlagerrist
                 var slot = _warehouse.FindFreeSlot(pallet.Category);
                 if (slot != null) _warehouse.AssignPallet(id, slot.SlotId);
                 _pickupCooldownUntil = Game.GameTime + 2000;
-                int remaining = totalBoxes - _props.DeliveredBoxes;
+                int remaining = totalBoxes - _props.DeliveredBoxes - _props.DiscardedBoxes;
                 if (delAllDel) { HandleAllDelivered(); return; }
                 string inspNote = _props.HasInspectedBoxesReady()
                     ? ""
@@ -740,7 +742,7 @@ namespace Fachlagerrist
             else
             {
                 float dist = forkLiftPos.DistanceTo(_props.GetNearestDropZone(forkLiftPos));
-                int remaining = totalBoxes - _props.DeliveredBoxes;
+                int remaining = totalBoxes - _props.DeliveredBoxes - _props.DiscardedBoxes;
                 GTA.UI.Screen.ShowHelpTextThisFrame(
                     string.Format("~y~Box loaded~w~ – drive to the ~g~green drop zone~w~ ({0:F0}m)~n~~y~{1}~w~ of ~w~{2}~w~ boxes remaining",
                         dist, remaining, totalBoxes));

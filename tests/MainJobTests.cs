@@ -269,6 +269,13 @@ namespace Fachlagerrist.Tests
             Assert.True(Notified("Delivery complete! All boxes stored!"));
             Assert.True(Field<JobManager>(main, "_job").ActiveDeliveries[0].IsComplete);
             Assert.Equal(boxes.Length, warehouse.OccupiedSlots);
+
+            // The next shift's delivery replaces the inventory and frees the old pallets' slots.
+            Host.Leave();
+            ClockIn();
+            Choose(1);
+            ClockIn();
+            Assert.Equal(0, warehouse.OccupiedSlots);
         }
 
         [Fact]
@@ -303,12 +310,22 @@ namespace Fachlagerrist.Tests
 
             Assert.True(Notified("Ware zerstört!"));
             Assert.True(pallet.IsDamaged);
-            Assert.True(BlipNamed("Disposal Zone").ShowRoute);
+            Assert.Same(pallet, forklift.AttachedPallet);
+            Assert.All(Host.Blips.Where(b => b.ShowRoute),
+                       b => Assert.Equal(WarehouseConfig.DisposalZonePosition, b.Position));
             Host.Goto(WarehouseConfig.DisposalZonePosition);
             Host.Tick();
             Assert.True(Notified("Damaged goods disposed."));
             Assert.Equal(1, props.DiscardedBoxes);
             Assert.Null(BlipNamed("Disposal Zone"));
+
+            var next = BoxPositions()[0];
+            Host.Wait(2000);
+            Inspect(next);
+            EnterForklift(main);
+            DriveToBox(next);
+            Host.Tick();
+            Assert.Contains($"~y~{props.TotalBoxes - 1}~w~ of ~w~{props.TotalBoxes}~w~ boxes remaining", Host.HelpText);
         }
 
         [Fact]
@@ -335,7 +352,11 @@ namespace Fachlagerrist.Tests
             Function.Call(Hash.SET_PED_COMPONENT_VARIATION, Game.Player.Character.Handle, 11, 7, 1, 0);
             ClockIn();
             Assert.Equal((55, 3), Clothing(11));
-            Field<JobManager>(main, "_job").CurrentShift.StartTime = DateTime.Now.AddMinutes(-10);
+            var shift = Field<JobManager>(main, "_job").CurrentShift;
+            shift.StartTime          = DateTime.Now.AddMinutes(-10);
+            shift.PlannedRealMinutes = 10f;
+            Host.Wait(1000);
+            Assert.Equal(1, NotifiedCount("Shift time reached!"));
 
             Host.Press(Keys.E);
             Choose(1);

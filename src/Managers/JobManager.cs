@@ -26,6 +26,7 @@ namespace Fachlagerrist.Managers
         public object ActiveTask { get; private set; }
 
         private readonly Random _rng = new Random();
+        private ShiftData _shiftTimeNoticeFor;
 
         public List<DeliveryOrder> ActiveDeliveries  { get; } = new List<DeliveryOrder>();
         public List<PickList>      ActivePickLists   { get; } = new List<PickList>();
@@ -83,10 +84,12 @@ namespace Fachlagerrist.Managers
             if (!IsShiftActive || CurrentShift == null) return;
 
             var elapsed = DateTime.Now - CurrentShift.StartTime;
-            // This notice repeats on every tick once time is reached; the shift is not ended
+            // This notice is shown once a shift when time is reached; the shift is not ended
             // automatically.
-            if (CurrentShift.PlannedRealMinutes > 0 && elapsed.TotalMinutes >= CurrentShift.PlannedRealMinutes)
+            if (CurrentShift.PlannedRealMinutes > 0 && elapsed.TotalMinutes >= CurrentShift.PlannedRealMinutes
+                && _shiftTimeNoticeFor != CurrentShift)
             {
+                _shiftTimeNoticeFor = CurrentShift;
                 Notification.Show("~y~Shift time reached! Please clock out.");
             }
 
@@ -152,7 +155,9 @@ namespace Fachlagerrist.Managers
 
             ActiveDeliveries.Add(order);
             // Inventory is replaced with the new delivery, so pallets from an earlier order are no
-            // longer tracked after this.
+            // longer tracked after this, and their rack slots are freed.
+            foreach (var old in _data.Inventory.Where(p => p.AssignedSlotId != null))
+                _warehouse.FreeSlot(old.AssignedSlotId);
             _data.Inventory.Clear();
             _data.Inventory.AddRange(order.Pallets);
             _props.SpawnBoxes(_data.Inventory);
