@@ -272,7 +272,8 @@ namespace Fachlagerrist.Tests
 
             // The next shift's delivery replaces the inventory and frees the old pallets' slots.
             Host.Leave();
-            ClockIn();
+            Host.Goto(WarehouseConfig.TimeclockPosition);
+            Host.Press(Keys.E);
             Choose(1);
             ClockIn();
             Assert.Equal(0, warehouse.OccupiedSlots);
