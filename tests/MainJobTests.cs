@@ -442,16 +442,21 @@ namespace Fachlagerrist.Tests
             var data      = Field<DataManager>(main, "_data");
             var warehouse = Field<WarehouseManager>(main, "_warehouse");
             ClockIn();
+            data.Inventory[0].Category = "Electronics";
+            data.Inventory[1].Category = "Food";
             StorePallets(data, warehouse, 2);
+            string electronicsRow = $"{data.Inventory[0].AssignedSlotId}  {data.Inventory[0].ArticleName}";
+            string foodRow        = $"{data.Inventory[1].AssignedSlotId}  {data.Inventory[1].ArticleName}";
 
             OpenSubMenu(3);
             Assert.True(OnScreen("Occupancy: 2/144 (1%)"));
-            Assert.True(OnScreen($"{data.Inventory[0].AssignedSlotId}  {data.Inventory[0].ArticleName}"));
+            Assert.True(OnScreen(electronicsRow) && OnScreen(foodRow));
             Choose(4);
             Assert.NotNull(BlipNamed($"Free slot: {warehouse.FindFreeSlot("").SlotId}"));
             Host.Press(Keys.F6);
             OpenSubMenu(3);
             Host.Press(Keys.Right);
+            Assert.True(OnScreen(electronicsRow) && !OnScreen(foodRow));
             Choose(4);
             Assert.NotNull(BlipNamed($"Free slot: {warehouse.FindFreeSlot("Electronics").SlotId}"));
 

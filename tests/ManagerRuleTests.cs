@@ -180,7 +180,7 @@ namespace Fachlagerrist.Tests
         }
 
         [Fact]
-        public void Data_CorruptFileFallsBackToEmptyData()
+        public void Data_CorruptFileFallsBackToEmptyDataAndIsKept()
         {
             Directory.CreateDirectory(SaveDir);
             File.WriteAllText(Path.Combine(SaveDir, "SaveData.json"), "{ not json");
@@ -190,6 +190,21 @@ namespace Fachlagerrist.Tests
             Assert.Equal(0, data.Save.Stats.TotalShifts);
             Assert.Empty(data.Save.Shifts);
             Assert.True(Notified("Fehler beim Laden von SaveData.json"));
+            data.SaveAll();
+            Assert.Equal("{ not json", File.ReadAllText(Path.Combine(SaveDir, "SaveData.json.bak")));
+        }
+
+        [Fact]
+        public void Npc_DespawnTruckDeletesTheTruckOfThatDock()
+        {
+            var npc = new Managers().Npc;
+            npc.SpawnDeliveryTruck(1);
+            npc.SpawnDeliveryTruck(0);
+
+            npc.DespawnTruck(0);
+
+            var truck = Assert.Single(Host.Entities.OfType<Vehicle>());
+            Assert.Equal(WarehouseConfig.TruckDockPositions[1] + new Vector3(0f, -20f, 0f), truck.Position);
         }
 
         [Fact]

@@ -50,8 +50,8 @@ namespace Fachlagerrist.Managers
 
         private void LoadAll()
         {
-            // A missing or unreadable file yields null and falls back to empty data, so a corrupt
-            // file starts fresh and is overwritten on the next save.
+            // A missing or unreadable file yields null and falls back to empty data. A corrupt
+            // file is kept as a .bak copy before the next save overwrites it.
             Save      = Load<SaveData>("SaveData.json")      ?? new SaveData();
             Inventory = Load<List<Pallet>>("Inventory.json")  ?? new List<Pallet>();
             Slots     = Load<List<StorageSlot>>("Slots.json") ?? new List<StorageSlot>();
@@ -59,7 +59,8 @@ namespace Fachlagerrist.Managers
 
         /// <summary>
         /// Returns null when the file is missing or fails to parse, and shows an in-game
-        /// notification only for the failure.
+        /// notification only for the failure. A file that fails to parse is first copied to a .bak
+        /// beside it.
         /// </summary>
         private T Load<T>(string fileName) where T : class
         {
@@ -72,6 +73,7 @@ namespace Fachlagerrist.Managers
             }
             catch (Exception ex)
             {
+                if (ex is JsonException) File.Copy(path, path + ".bak", true);
                 Notification.Show($"~r~[Fachlagerrist] Fehler beim Laden von {fileName}: {ex.Message}");
                 return null;
             }

@@ -15,6 +15,8 @@ namespace Fachlagerrist.Managers
         private readonly List<Ped> _colleagues = new List<Ped>();
         private readonly List<Ped> _truckDrivers = new List<Ped>();
         private readonly List<Vehicle> _trucks = new List<Vehicle>();
+        private readonly Dictionary<Vehicle, int> _truckDocks = new Dictionary<Vehicle, int>();
+        private readonly HashSet<Ped> _retaskedColleagues = new HashSet<Ped>();
         private readonly Random _rng = new Random();
         private Ped _guard;
         private Ped _shiftLeader;
@@ -131,19 +133,22 @@ namespace Fachlagerrist.Managers
                 }
 
                 _trucks.Add(truck);
+                _truckDocks[truck] = dockIndex;
             }
             truckModel.MarkAsNoLongerNeeded();
         }
 
         public void DespawnTruck(int dockIndex)
         {
-            // Indexes _trucks by dock number, which only matches when every SpawnDeliveryTruck
-            // call succeeded in dock order, because failed spawns add nothing and shift later
-            // trucks down. The entry is not removed after deletion, so later indexes stay put.
-            if (dockIndex < _trucks.Count && _trucks[dockIndex] != null && _trucks[dockIndex].Exists())
+            // Every truck spawned for this dock is deleted, with the driver in its seat. The
+            // entries stay in the lists, which CleanUp empties.
+            foreach (Vehicle truck in _trucks)
             {
-                _trucks[dockIndex].MarkAsNoLongerNeeded();
-                _trucks[dockIndex].Delete();
+                if (_truckDocks[truck] != dockIndex || !truck.Exists()) continue;
+                Ped driver = truck.Driver;
+                if (driver != null && driver.Exists()) { driver.MarkAsNoLongerNeeded(); driver.Delete(); }
+                truck.MarkAsNoLongerNeeded();
+                truck.Delete();
             }
         }
 
@@ -156,9 +161,13 @@ namespace Fachlagerrist.Managers
                 {
                     float dist = colleague.Position.DistanceTo(WarehouseConfig.WarehouseEntrance);
                     // Only colleagues more than 50 m from the entrance are re-tasked, into a wider
-                    // 20 m wander radius than at spawn.
+                    // 20 m wander radius than at spawn, once until they are back within 50 m.
                     if (dist > 50f)
-                        colleague.Task.WanderAround(WarehouseConfig.WarehouseEntrance, 20f);
+                    {
+                        if (_retaskedColleagues.Add(colleague))
+                            colleague.Task.WanderAround(WarehouseConfig.WarehouseEntrance, 20f);
+                    }
+                    else _retaskedColleagues.Remove(colleague);
                 }
             }
         }
@@ -170,6 +179,7 @@ namespace Fachlagerrist.Managers
                 if (p.Exists()) { p.MarkAsNoLongerNeeded(); p.Delete(); }
             }
             _colleagues.Clear();
+            _retaskedColleagues.Clear();
 
             foreach (Ped p in _truckDrivers)
             {
@@ -182,6 +192,7 @@ namespace Fachlagerrist.Managers
                 if (v.Exists()) { v.MarkAsNoLongerNeeded(); v.Delete(); }
             }
             _trucks.Clear();
+            _truckDocks.Clear();
 
             // The guard and supervisor fields are cleared only when the ped still exists. A ped
             // that is already gone keeps its field set.
@@ -193,8 +204,9 @@ namespace Fachlagerrist.Managers
         {
             if (ped == null || !ped.Exists()) return;
             int blip = Function.Call<int>(Hash.GET_BLIP_FROM_ENTITY, ped.Handle);
-            // A handle of 0 means the ped has no blip, so there is nothing to remove.
-            if (blip != 0) Function.Call(Hash.REMOVE_BLIP, blip);
+            // A handle of 0 means the ped has no blip, so there is nothing to remove. REMOVE_BLIP
+            // takes a pointer to the handle.
+            if (blip != 0) Function.Call(Hash.REMOVE_BLIP, new OutputArgument(blip));
         }
     }
 }

@@ -24,22 +24,24 @@ namespace Fachlagerrist.UI
             _warehouse = warehouse;
 
             // This is a submenu of the warehouse root menu. It is rebuilt completely on every
-            // open, so the counts and the list are always current.
+            // open and on every filter change, so the counts and the list are always current.
             Menu = pool.AddSubMenu(parent, "Inventory");
             Menu.SetMenuWidthOffset(100);
             Menu.OnMenuOpen  += OnOpen;
             Menu.OnItemSelect += OnSelect;
+            Menu.OnListChange += (sender, item, index) => OnOpen(sender);
         }
 
         private void OnOpen(UIMenu sender)
         {
-            // Clearing drops the old filter item. Every open therefore starts again at filter
-            // index 0 ("All").
+            // Clearing drops the old filter item. The new one keeps its index, starting at 0
+            // ("All").
+            int filterIndex = _categoryFilter?.Index ?? 0;
             Menu.Clear();
 
             // The list item needs objects. This copies the category names into a list of object.
             var cats = new System.Collections.Generic.List<object>(Categories.ToArray());
-            _categoryFilter = new UIMenuListItem("Category", cats, 0);
+            _categoryFilter = new UIMenuListItem("Category", cats, filterIndex);
             Menu.AddItem(_categoryFilter);
 
             Menu.AddItem(new UIMenuItem("────────────────────", "") { Enabled = false });

@@ -1,8 +1,8 @@
 // Stand-in for the NativeUI menu library, not the real one: a small menu system written from
 // the mod's calls. Making a menu visible raises its OnMenuOpen. ProcessMenus reads the game's
-// frontend controls for the visible menu (up/down select, left/right change a list item,
-// accept selects or opens the bound submenu, back returns to the parent or closes) and draws
-// it through the game's text drawing.
+// frontend controls for the visible menu (up/down select, left/right change a list item and
+// raise OnListChange, accept selects or opens the bound submenu, back returns to the parent or
+// closes) and draws it through the game's text drawing.
 using System.Collections.Generic;
 using System.Linq;
 using GTA;
@@ -13,6 +13,8 @@ namespace NativeUI
     public delegate void MenuOpenEvent(UIMenu sender);
 
     public delegate void ItemSelectEvent(UIMenu sender, UIMenuItem selectedItem, int index);
+
+    public delegate void ListChangedEvent(UIMenu sender, UIMenuListItem listItem, int newIndex);
 
     public class MenuPool
     {
@@ -70,6 +72,7 @@ namespace NativeUI
 
         public event MenuOpenEvent   OnMenuOpen;
         public event ItemSelectEvent OnItemSelect;
+        public event ListChangedEvent OnListChange;
 
         /// <summary>Opening a menu selects its first item and raises OnMenuOpen.</summary>
         public bool Visible
@@ -114,9 +117,15 @@ namespace NativeUI
             else if (Game.IsControlJustPressed(Control.FrontendDown))
                 _selected = (_selected + 1) % _items.Count;
             else if (list != null && Game.IsControlJustPressed(Control.FrontendLeft))
+            {
                 list.Index = (list.Index + list.Items.Count - 1) % list.Items.Count;
+                OnListChange?.Invoke(this, list, list.Index);
+            }
             else if (list != null && Game.IsControlJustPressed(Control.FrontendRight))
+            {
                 list.Index = (list.Index + 1) % list.Items.Count;
+                OnListChange?.Invoke(this, list, list.Index);
+            }
             else if (Game.IsControlJustPressed(Control.FrontendAccept) && item.Enabled)
             {
                 if (Children.TryGetValue(item, out var subMenu))

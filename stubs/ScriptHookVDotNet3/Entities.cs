@@ -4,6 +4,7 @@
 // There is no physics and no AI: ped tasks are accepted and do nothing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GTA.Math;
 
 namespace GTA
@@ -102,6 +103,8 @@ namespace GTA
         public float EnginePowerMultiplier { get; set; }
         public float EngineHealth          { get; set; } = 1000f;
         public bool  IsEngineRunning       { get; set; }
+        /// <summary>The ped in the driver's seat, or null.</summary>
+        public Ped   Driver => World.Entities.OfType<Ped>().FirstOrDefault(p => p.Exists() && p.IsInVehicle(this));
 
         public EntityBoneCollection Bones => new EntityBoneCollection(this);
     }

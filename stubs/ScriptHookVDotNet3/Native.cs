@@ -1,9 +1,9 @@
 // Stand-in for the game's script hook (GTA.Native), not the real library. Only the natives
 // that the mod calls are known. Ped clothing is stored per ped and read back, an entity's blip
-// can be looked up and removed, and text drawn with the BEGIN/ADD/END text commands is kept as
-// this frame's screen text. Every point is answered as on screen. The other natives (rects,
-// markers, freezing, placing on the ground, text style, raw hashes) are accepted and change
-// nothing that the mod reads.
+// can be looked up and removed through a pointer to its handle, and text drawn with the
+// BEGIN/ADD/END text commands is kept as this frame's screen text. Every point is answered as
+// on screen. The other natives (rects, markers, freezing, placing on the ground, text style,
+// raw hashes) are accepted and change nothing that the mod reads.
 using System.Linq;
 using System.Text;
 
@@ -49,6 +49,9 @@ namespace GTA.Native
 
         public OutputArgument() : base(null) { }
 
+        /// <summary>A pointer to the value, which the native reads and may change.</summary>
+        public OutputArgument(object value) : base(null) { _result = value; }
+
         internal void SetResult(object result) => _result = result;
 
         public T GetResult<T>() => (T)_result;
@@ -81,7 +84,10 @@ namespace GTA.Native
                     var blip = EntityOf(args[0]).AttachedBlip;
                     return blip != null && blip.Exists() ? blip.Handle : 0;
                 case Hash.REMOVE_BLIP:
-                    World.Blips.FirstOrDefault(b => b.Handle == (int)args[0].Value)?.Delete();
+                    // Takes a pointer to the handle and sets it to 0.
+                    var pointer = (OutputArgument)args[0];
+                    World.Blips.FirstOrDefault(b => b.Handle == pointer.GetResult<int>())?.Delete();
+                    pointer.SetResult(0);
                     return null;
                 case Hash.BEGIN_TEXT_COMMAND_DISPLAY_TEXT:
                     _text.Clear();
