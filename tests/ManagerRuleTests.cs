@@ -197,7 +197,7 @@ namespace Fachlagerrist.Tests
         [Fact]
         public void Npc_DespawnTruckDeletesTheTruckOfThatDock()
         {
-            var npc = new Managers().Npc;
+            var npc = new NPCManager();
             npc.SpawnDeliveryTruck(1);
             npc.SpawnDeliveryTruck(0);
 
