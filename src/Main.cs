@@ -126,7 +126,7 @@ namespace Fachlagerrist
                     _job.StartShift(8);
                 };
                 _ui.ChangingRoom.OnClockOutClicked += OnClockOutFromMenu;
-                _nextAutosave = Game.GameTime + 300000;
+                _nextAutosave = Game.GameTime + WarehouseConfig.AutosaveIntervalMs;
 
                 Tick      += OnTick;
                 KeyDown   += OnKeyDown;
@@ -160,7 +160,7 @@ namespace Fachlagerrist
 
                 if (Game.GameTime >= _nextAutosave)
                 {
-                    _nextAutosave = Game.GameTime + 300000;
+                    _nextAutosave = Game.GameTime + WarehouseConfig.AutosaveIntervalMs;
                     _data.SaveAll();
                 }
 
@@ -308,7 +308,7 @@ namespace Fachlagerrist
             CheckTimeclockAndChangingRoom(pos);
 
             // Office hint
-            _nearOffice = pos.DistanceTo(WarehouseConfig.OfficePosition) <= 3.0f;
+            _nearOffice = pos.DistanceTo(WarehouseConfig.OfficePosition) <= WarehouseConfig.OfficeInteractRadius;
             if (_nearOffice)
                 GTA.UI.Screen.ShowHelpTextThisFrame("Press ~INPUT_CONTEXT~ to enter the office.");
             if (_nearOffice && Game.IsControlJustPressed(GTA.Control.Context) && !_ui.IsAnyMenuOpen)
@@ -349,7 +349,7 @@ namespace Fachlagerrist
         {
             if (_data.Save.Stats.HasForkLiftLicense) return;
 
-            bool nearExam = playerPos.DistanceTo(WarehouseConfig.LicenseExamPosition) <= 2.5f;
+            bool nearExam = playerPos.DistanceTo(WarehouseConfig.LicenseExamPosition) <= WarehouseConfig.LicenseExamRadius;
 
             // While the exam runs, the question stays on screen and answers are read even after
             // the player walks out of range.
@@ -449,7 +449,7 @@ namespace Fachlagerrist
         {
             _licenseExamActive = false;
             int score     = _licenseCorrectAnswers;
-            int threshold = 7;
+            int threshold = WarehouseConfig.LicensePassScore;
 
             if (score >= threshold)
             {
@@ -473,7 +473,7 @@ namespace Fachlagerrist
 
         private void CheckTimeclockAndChangingRoom(Vector3 playerPos)
         {
-            bool nearTc = playerPos.DistanceTo(WarehouseConfig.TimeclockPosition) <= 2.5f;
+            bool nearTc = playerPos.DistanceTo(WarehouseConfig.TimeclockPosition) <= WarehouseConfig.TimeclockRadius;
             _nearTimeclock = nearTc;
 
             bool eDown  = Game.IsKeyPressed(Keys.E);
@@ -663,7 +663,7 @@ namespace Fachlagerrist
                 {
                     // The 5 real minutes count as one shift hour at 16.50 per hour. Example: 10
                     // minutes left gives 2 hours, or 33.00.
-                    float earlyPay = (remaining / 5f) * 16.50f;
+                    float earlyPay = (remaining / WarehouseConfig.GameHourToRealMinutes) * WarehouseConfig.HourlyWage;
                     Notification.Show(
                         "~g~~h~All boxes stored!~w~~n~" +
                         string.Format("~y~{0:F0} min~w~ of shift time remaining.~n~", remaining) +
@@ -690,7 +690,7 @@ namespace Fachlagerrist
             if (_forklift.AttachedPallet.IsDamaged)
             {
                 float disposalDist = forkLiftPos.DistanceTo(WarehouseConfig.DisposalZonePosition);
-                if (disposalDist <= 5f)
+                if (disposalDist <= WarehouseConfig.DisposalZoneRadius)
                 {
                     var id = _forklift.AttachedPallet.PalletId;
                     // The pallet is detached before DiscardBox so the forklift no longer

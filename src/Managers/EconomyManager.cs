@@ -1,5 +1,6 @@
 using GTA.UI;
 using Fachlagerrist.Core;
+using Fachlagerrist.Config;
 
 namespace Fachlagerrist.Managers
 {
@@ -31,12 +32,12 @@ namespace Fachlagerrist.Managers
             // gives 40 minutes.
             float plannedRealMinutes  = shift.PlannedRealMinutes > 0
                 ? shift.PlannedRealMinutes
-                : (shift.PlannedHours * 5f);
+                : (shift.PlannedHours * WarehouseConfig.GameHourToRealMinutes);
 
             // Caps pay at the plan: 50 elapsed minutes against a 40-minute plan pays 40 / 5 × 15 =
             // $120 at $15 per hour.
             float fraction = System.Math.Min(elapsedRealMinutes, plannedRealMinutes);
-            shift.BasePay = fraction / 5f * shift.HourlyWage;
+            shift.BasePay = fraction / WarehouseConfig.GameHourToRealMinutes * shift.HourlyWage;
             return shift.NetPay;
         }
 
@@ -81,10 +82,10 @@ namespace Fachlagerrist.Managers
             switch (type)
             {
                 case BonusType.ErrorFreeShift:
-                    amount = 50f;
+                    amount = WarehouseConfig.BonusErrorFreeShift;
                     break;
                 case BonusType.ExpressComplete:
-                    amount = 30f;
+                    amount = WarehouseConfig.BonusExpressComplete;
                     break;
                 case BonusType.InventoryAccurate:
                     amount = 20f;
@@ -113,16 +114,16 @@ namespace Fachlagerrist.Managers
             switch (type)
             {
                 case DeductionType.Damage:
-                    amount = 80f;
+                    amount = WarehouseConfig.DeductionDamage;
                     break;
                 case DeductionType.WrongSlot:
-                    amount = 25f;
+                    amount = WarehouseConfig.DeductionWrongSlot;
                     break;
                 case DeductionType.Accident:
-                    amount = 150f;
+                    amount = WarehouseConfig.DeductionAccident;
                     break;
                 case DeductionType.MissedDeadline:
-                    amount = 40f;
+                    amount = WarehouseConfig.DeductionMissedDeadline;
                     break;
                 default:
                     amount = 0f;

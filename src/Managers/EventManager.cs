@@ -34,7 +34,7 @@ namespace Fachlagerrist.Managers
         public void StartEventCycle()
         {
             // First event 10 real minutes into the shift
-            _nextEventTick = GTA.Game.GameTime + 600000;
+            _nextEventTick = GTA.Game.GameTime + Config.WarehouseConfig.RandomEventIntervalMs;
         }
 
         public void Tick()
@@ -48,7 +48,7 @@ namespace Fachlagerrist.Managers
             if (GTA.Game.GameTime < _nextEventTick) return;
 
             // Schedule next event in 10 real minutes
-            _nextEventTick = GTA.Game.GameTime + 600000;
+            _nextEventTick = GTA.Game.GameTime + Config.WarehouseConfig.RandomEventIntervalMs;
             TryTriggerEvent();
         }
 

@@ -86,7 +86,7 @@ namespace Fachlagerrist.Managers
             {
                 // This engine cap works alongside EnforceSpeedLimit, which clamps speed while the
                 // player drives.
-                ForkLift.MaxSpeed            = 8f;
+                ForkLift.MaxSpeed            = WarehouseConfig.ForkLiftMaxSpeed;
                 ForkLift.EnginePowerMultiplier = 0.6f;
                 ForkHeight    = 0f;
                 ForkTiltAngle = 0f;
@@ -154,7 +154,7 @@ namespace Fachlagerrist.Managers
                 // Example: min 0.2, max 2.2, current 1.2 gives (1.2 − 0.2) / 2.0 = 0.5, so
                 // ForkHeight is 2.5.
                 ForkHeightNormalized = Math.Max(0f, Math.Min(1f, (currentZ - _forkBoneMin) / range));
-                ForkHeight = ForkHeightNormalized * 5f;
+                ForkHeight = ForkHeightNormalized * WarehouseConfig.ForkMaxHeight;
                 break;
             }
 
@@ -241,9 +241,8 @@ namespace Fachlagerrist.Managers
         private void EnforceSpeedLimit()
         {
             if (ForkLift == null) return;
-            const float maxSpeed = 8.0f;
-            if (ForkLift.Speed > maxSpeed)
-                ForkLift.Speed = maxSpeed;
+            if (ForkLift.Speed > WarehouseConfig.ForkLiftMaxSpeed)
+                ForkLift.Speed = WarehouseConfig.ForkLiftMaxSpeed;
         }
 
         // ------------------------------------------------------------------ //
@@ -336,7 +335,7 @@ namespace Fachlagerrist.Managers
         {
             if (ForkLift == null || !ForkLift.Exists()) return false;
             // Three metres, measured in 3D, so height also counts.
-            return Game.Player.Character.Position.DistanceTo(ForkLift.Position) <= 3f;
+            return Game.Player.Character.Position.DistanceTo(ForkLift.Position) <= WarehouseConfig.ForkLiftInteractRadius;
         }
     }
 }

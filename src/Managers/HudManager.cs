@@ -54,7 +54,7 @@ namespace Fachlagerrist.Managers
             // real minutes, so an 8 h shift gives 8 × 5 × 60 = 2400 s.
             float plannedSeconds = _job.CurrentShift.PlannedRealMinutes > 0
                 ? _job.CurrentShift.PlannedRealMinutes * 60f
-                : _job.CurrentShift.PlannedHours * 5f * 60f; // 5 min/shift-hour
+                : _job.CurrentShift.PlannedHours * Config.WarehouseConfig.GameHourToRealMinutes * 60f;
             // Clamped at zero so the countdown stays at 00:00 once the planned time is exceeded.
             var remaining = TimeSpan.FromSeconds(Math.Max(0, plannedSeconds - elapsed.TotalSeconds));
             // TotalMinutes is cast to int so a time over an hour shows as 75:30, not wrapping at

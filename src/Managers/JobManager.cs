@@ -48,7 +48,7 @@ namespace Fachlagerrist.Managers
             {
                 StartTime    = DateTime.Now,
                 PlannedHours = hours,
-                HourlyWage   = 16.50f
+                HourlyWage   = WarehouseConfig.HourlyWage
             };
             CurrentShift.AddLog($"Shift started ({hours}h). Hourly wage: ${CurrentShift.HourlyWage:F2}");
             State = JobState.ClockedIn;

@@ -444,7 +444,7 @@ namespace Fachlagerrist.Managers
         public int GetDropZoneIndex(Vector3 pos)
         {
             for (int i = 0; i < WarehouseConfig.StorageDropZones.Length; i++)
-                if (pos.DistanceTo(WarehouseConfig.StorageDropZones[i]) <= 4f) return i;
+                if (pos.DistanceTo(WarehouseConfig.StorageDropZones[i]) <= WarehouseConfig.StorageDropZoneRadius) return i;
             return -1;
         }
 

@@ -39,7 +39,7 @@ namespace Fachlagerrist.Managers
             // Aisle index doubles as the letter in the slot id (0 = A), so the six categories map
             // to aisles A to E and aisle F gets an empty category, which every placement check
             // treats as accepting any goods.
-            for (int aisle = 0; aisle < 6; aisle++)
+            for (int aisle = 0; aisle < WarehouseConfig.RackAisles; aisle++)
             {
                 string category = aisle switch
                 {
@@ -51,17 +51,17 @@ namespace Fachlagerrist.Managers
                     _ => ""  // Gasse F: any
                 };
 
-                for (int bay = 0; bay < 6; bay++)
+                for (int bay = 0; bay < WarehouseConfig.RackBays; bay++)
                 {
-                    for (int level = 0; level < 4; level++)
+                    for (int level = 0; level < WarehouseConfig.RackLevels; level++)
                     {
                         var slot = StorageSlot.Create(aisle, bay, level, category);
 
                         // World position: aisle corridors 4m apart, bays 3m deep, levels 1.5m high
                         slot.WorldPosition = WarehouseConfig.RackGridOrigin + new Vector3(
-                            aisle * 4.0f,
-                            bay * 3.0f,
-                            level * 1.5f
+                            aisle * WarehouseConfig.RackAisleSpacing,
+                            bay * WarehouseConfig.RackBaySpacing,
+                            level * WarehouseConfig.RackLevelHeight
                         );
 
                         // Only occupancy is taken from the saved slot; category and position
