@@ -182,10 +182,10 @@ namespace Fachlagerrist.Managers
             float currentZ = PalletProp.Position.Z;
             // While NumPad2 is held, no drop check is made, so a fast deliberate lower there is
             // not a drop.
-            bool bRaiseKeyHeld = Game.IsKeyPressed(Keys.NumPad2);
+            bool lowerKeyHeld = Game.IsKeyPressed(Keys.NumPad2);
 
             // Drop event: fork lowered suddenly by more than 3 m since last tick
-            if (!bRaiseKeyHeld && _lastPalletZ != PalletLastDropZ_Init && currentZ < _lastPalletZ - 3.0f)
+            if (!lowerKeyHeld && _lastPalletZ != PalletLastDropZ_Init && currentZ < _lastPalletZ - 3.0f)
             {
                 ApplyCargoHit(35, "~r~Ware heruntergefallen!");
                 _lastPalletZ = PalletLastDropZ_Init;

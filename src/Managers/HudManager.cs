@@ -169,10 +169,10 @@ namespace Fachlagerrist.Managers
             // Above 60 is green, 31–60 yellow and 30 or below red; the thresholds match the
             // condition label below.
             byte fr = hp > 60 ? (byte)50 : hp > 30 ? (byte)220 : (byte)220;
-            byte fg_ = hp > 60 ? (byte)200 : hp > 30 ? (byte)180 : (byte)50;
+            byte fg = hp > 60 ? (byte)200 : hp > 30 ? (byte)180 : (byte)50;
             byte fb = 50;
             if (fill > 0f)
-                DrawRect(barX + barW * fill / 2, barY + barH / 2, barW * fill, barH, fr, fg_, fb, 230);
+                DrawRect(barX + barW * fill / 2, barY + barH / 2, barW * fill, barH, fr, fg, fb, 230);
             string condLabel = hp > 60 ? "Condition: Good" : hp > 30 ? "Condition: Damaged" : "Condition: Critical!";
             DrawText($"{condLabel}  {hp}%", tx, barY + 0.001f, 0.23f, 220, 220, 220, 255);
         }

@@ -421,8 +421,8 @@ namespace Fachlagerrist.Managers
                 { label = "\u2713 Korrekt";          r = 80;  g = 220; bv = 80; }
 
                 // The background is wider for the wrong-delivery label to fit its longer text.
-                float bgSy = b.IsWrongDelivery ? 0.095f : 0.060f;
-                Function.Call(Hash.DRAW_RECT, screenX, screenY, bgSy, 0.022f, 0, 0, 0, 160);
+                float bgWidth = b.IsWrongDelivery ? 0.095f : 0.060f;
+                Function.Call(Hash.DRAW_RECT, screenX, screenY, bgWidth, 0.022f, 0, 0, 0, 160);
 
                 // The text is moved up slightly so it sits vertically centred on the background
                 // rectangle.
