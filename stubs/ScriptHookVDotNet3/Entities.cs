@@ -103,7 +103,7 @@ namespace GTA
         public float EnginePowerMultiplier { get; set; }
         public float EngineHealth          { get; set; } = 1000f;
         public bool  IsEngineRunning       { get; set; }
-        /// <summary>The ped in the driver's seat, or null.</summary>
+        /// <summary>The ped in the vehicle, or null; the stand-in has only the driver's seat.</summary>
         public Ped   Driver => World.Entities.OfType<Ped>().FirstOrDefault(p => p.Exists() && p.IsInVehicle(this));
 
         public EntityBoneCollection Bones => new EntityBoneCollection(this);
